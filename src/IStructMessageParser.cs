@@ -1,6 +1,17 @@
 namespace ProtoCSStruct
 {
     /// <summary>
+    /// The parts of a StructMessageParser that do not depend on its message type.
+    /// </summary>
+    public interface IStructMessageParser
+    {
+        void ParseFrom(byte[] data);
+        string GetMessageString();
+        string GetMessageName();
+        IStructMessageParser Clone();
+    }
+
+    /// <summary>
     /// Reuses one struct and one input stream across calls, so repeated parses allocate nothing
     /// after the first.
     /// </summary>

@@ -196,13 +196,13 @@ namespace ProtoCSStruct
                             }
                         }
                     }
-                    // Strings and repeated fields have no dynamic size in the fixed layout, so
-                    // their capacity option is mandatory.
+                    // Strings, bytes and repeated fields have no dynamic size in the fixed layout,
+                    // so their capacity option is mandatory.
                     if(ft == FieldType.String && pmf.StringLength == 0)
                     {
                         ExceptionUtils.Throw("protocsstruct option stringlength need by string type at line {0}", lineInfo.LineNum);
                     }
-                    if(pmf.IsRepeated == true && pmf.RepeatedCount == 0)
+                    if((pmf.IsRepeated == true || ft == FieldType.Bytes) && pmf.RepeatedCount == 0)
                     {
                         ExceptionUtils.Throw("protocsstruct option repeatedcount need by repeated field type at line {0}", lineInfo.LineNum);
                     }
@@ -484,7 +484,7 @@ namespace ProtoCSStruct
                     // Types not recognised as scalars are resolved through the global registry,
                     // enums first, so an enum and a message with the same name resolve to the
                     // enum.
-                    if(ff.FieldType == FieldType.Unknow)
+                    if(ff.FieldType == FieldType.MessageOrEnum)
                     {
                         ProtoEnum? em = Singleton<ProtoDescriptorAll>.Instance.GetEnumByName(ff.TypeName);
                         if(em != null)

@@ -47,7 +47,7 @@ namespace ProtoCSStruct
         void CalcStructSize()
         {
             // Layout works in 8-byte slots. Int32 and Int64 are padded to their natural alignment,
-            // while bool, bytes, strings and nested messages are not padded.
+            // a nested message to 8, while bool, bytes and strings are not padded.
             AlignByte = 8;
             int size = 0;
             int totalSize = 0;
@@ -89,6 +89,10 @@ namespace ProtoCSStruct
                 else if (msgFiled.FieldType == FieldType.Message)
                 {
                      oneSize = msgFiled.Message.GetMessageSize();
+                    if (size % 8 != 0)
+                    {
+                        size += 8 - size % 8;
+                    }
                 }
                 oneSize *= count;
                 if (msgFiled.IsRepeated == true || msgFiled.FieldType == FieldType.Bytes)

@@ -19,8 +19,8 @@ namespace ProtoCSStruct
     void InitVars(ProtoMessageField field)
     {
       // $TypeName$ is the element type and $StructName$ the emitted container; the two must differ
-      // or the generated code will not compile.
-      vars.Add("$TypeName$", field.GetFiledTypeNameInCSharp());
+      // or the generated code will not compile. A bytes container holds single bytes.
+      vars.Add("$TypeName$", field.FieldType == FieldType.Bytes ? "byte" : field.GetFiledTypeNameInCSharp());
       vars.Add("$StructName$", field.RepeatedFiledTypeNameInCSharp);
       vars.Add("$RepeatedCount$", field.RepeatedCount.ToString());
       // BuffSize is in bytes, not elements; for example, eight 4-byte ints need 32 bytes.
@@ -682,7 +682,7 @@ namespace ProtoCSStruct
         }
         if (field.FieldType == FieldType.Enum)
         {
-          c = "var value = input.ReadEnum();";
+          c = "var value = ($TypeName$)input.ReadEnum();";
         }
         if (field.FieldType == FieldType.Int32)
         {
