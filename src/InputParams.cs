@@ -62,9 +62,9 @@ namespace ProtoCSStruct
                 return;
             }
 
-            // For "a.proto" LastIndexOf gives 1, and 7 - 6 is 1, so the name matches; a name
-            // containing ".proto" elsewhere does not.
-            if (arg.LastIndexOf(".proto") == (arg.Length - 6))
+            // Only a name ending in ".proto" is a proto file; one containing ".proto" elsewhere is
+            // not.
+            if (arg.EndsWith(".proto"))
             {
                 if (!File.Exists(arg))
                 {
@@ -76,9 +76,10 @@ namespace ProtoCSStruct
             }
             else if (arg.Contains("--csharp_out="))
             {
-                // A value containing '=' splits into more than two parts and is rejected.
+                // A value containing '=' splits into more than two parts and is rejected, as is an
+                // empty one.
                 var param = arg.Split('=');
-                if (param.Length != 2)
+                if (param.Length != 2 || param[1].Length == 0)
                 {
                     ExceptionUtils.Throw("--csharp_out param is empty,use --csharp_out=dir");
                     return;
