@@ -692,9 +692,9 @@ namespace ProtoCSStruct
             }
             else if(field.FieldType == FieldType.Message)
             {
-                // Message fields get no trailing separator. If a message is the last field, no
-                // closing brace is printed.
+                // Message fields get no trailing separator; the last one closes the brace after it.
                 string writestr = "";
+                if (islastField) writestr = " }";
                 fw.Write($"format.WriteLine(\"{field.Name} : \" + {field.Name}.ToString() + \"{writestr}\");");
             }
         }
@@ -753,7 +753,7 @@ namespace ProtoCSStruct
             fw.Indent();
             foreach (var field in message.Fields)
             {
-                if (field.IsRepeated || field.FieldType == FieldType.Bytes)
+                if (field.IsRepeated)
                 {
                     WriteClassFun_WriteTo_RepeatedFiled(message, field, fw);
                 }
@@ -774,17 +774,18 @@ namespace ProtoCSStruct
             string writestr = $"WriteTo_UInt32(output, {tag});";
 
             fw.Write("\n");
-            if (field.FieldType == FieldType.Message)
+            if (field.FieldType == FieldType.Message || field.FieldType == FieldType.String)
             {
-                // Repeated messages write a tag and a message per item, one record per element.
-                fw.Write("//List<" + field.Message.Name + "> Begin");
+                // Repeated messages and strings write a tag and a value per item, one record per
+                // element.
+                fw.Write("//List<" + field.TypeName + "> Begin");
                 fw.Write("foreach (var item in " + field.Name + ")","{");
                 fw.Indent();
                 fw.Write(writestr);
-                fw.Write("WriteTo_Message(output, item);");
+                fw.Write(WriteTo_Filed(field, "output", "item"));
                 fw.Outdent();
                 fw.Write("}");
-                fw.Write("//List<" + field.Message.Name + "> End");
+                fw.Write("//List<" + field.TypeName + "> End");
             }
             else
             {
@@ -801,11 +802,7 @@ namespace ProtoCSStruct
                 fw.Write("" + msVarName + ".SetLength(0);");
                 fw.Write("foreach (var item in " + field.Name + ")", "{");
                 fw.Indent();
-                string str = WriteTo_Filed(field, msVarName);
-                // This swaps the field name for "item" by plain text replacement. A name that also
-                // appears in the stream variable or the method name would be replaced there too.
-                str = str.Replace(field.Name, "item");
-                fw.Write(str);
+                fw.Write(WriteTo_Filed(field, msVarName, "item"));
                 fw.Outdent();
                 fw.Write("}");
 
@@ -827,9 +824,9 @@ namespace ProtoCSStruct
             uint tag = WireFormat.MakeTag(field.Number, field.FieldType);
             string writestr = $"WriteTo_UInt32(output, {tag});";
 
-            // A null string writes neither tag nor value. Other field types are always written,
-            // including default values, unlike the struct WriteTo.
-            if (field.FieldType == FieldType.String)
+            // A null string or bytes writes neither tag nor value. Other field types are always
+            // written, including default values, unlike the struct WriteTo.
+            if (field.FieldType == FieldType.String || field.FieldType == FieldType.Bytes)
             {
                 fw.Write($"if(" + field.Name + " != null)","{");
                 fw.Indent();
@@ -848,44 +845,50 @@ namespace ProtoCSStruct
 
         }
         /// <summary>
-        /// Returns an empty string for Bytes and any other unlisted type, and the caller then emits
-        /// an empty line.
+        /// Writes value, the field itself unless another expression such as a list item is given.
+        /// Bytes write their length and data, as a string does.
         /// </summary>
-        private string WriteTo_Filed(ProtoMessageField field, string streamOutput = "output")
+        private string WriteTo_Filed(ProtoMessageField field, string streamOutput = "output", string value = null)
         {
+            value = value ?? field.Name;
             string writestr = "";
             if (field.FieldType == FieldType.Int32)
             {
-                writestr = $"WriteTo_Int32({streamOutput}, {field.Name});";
+                writestr = $"WriteTo_Int32({streamOutput}, {value});";
             }
             if (field.FieldType == FieldType.UInt32)
             {
-                writestr = $"WriteTo_UInt32({streamOutput}, {field.Name});";
+                writestr = $"WriteTo_UInt32({streamOutput}, {value});";
             }
             if (field.FieldType == FieldType.Int64)
             {
-                writestr = $"WriteTo_Int64({streamOutput}, {field.Name});";
+                writestr = $"WriteTo_Int64({streamOutput}, {value});";
             }
             if (field.FieldType == FieldType.UInt64)
             {
-                writestr = $"WriteTo_UInt64({streamOutput}, {field.Name});";
+                writestr = $"WriteTo_UInt64({streamOutput}, {value});";
             }
             if (field.FieldType == FieldType.Bool)
             {
-                writestr = $"WriteTo_Bool({streamOutput}, {field.Name});";
+                writestr = $"WriteTo_Bool({streamOutput}, {value});";
             }
             if (field.FieldType == FieldType.Enum)
             {
-                writestr = $"WriteTo_Enum({streamOutput}, (int){field.Name});";
+                writestr = $"WriteTo_Enum({streamOutput}, (int){value});";
             }
             if(field.FieldType == FieldType.String)
             {
-                writestr = $"WriteTo_String({streamOutput}, {field.Name});";
+                writestr = $"WriteTo_String({streamOutput}, {value});";
+            }
+
+            if (field.FieldType == FieldType.Bytes)
+            {
+                writestr = $"ProtocolParser.WriteUInt32({streamOutput}, (uint){value}.Length); {streamOutput}.Write({value}, 0, {value}.Length);";
             }
 
             if (field.FieldType == FieldType.Message)
             {
-                writestr = $"WriteTo_Message({streamOutput}, {field.Name});";
+                writestr = $"WriteTo_Message({streamOutput}, {value});";
             }
             return writestr;
         }
