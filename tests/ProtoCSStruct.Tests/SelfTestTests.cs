@@ -1,5 +1,7 @@
 using System.IO;
+using Google.Protobuf;
 using Xunit;
+using G = Google.Protobuf.WellKnownTypes;
 
 namespace ProtoCSStruct.Tests
 {
@@ -9,6 +11,15 @@ namespace ProtoCSStruct.Tests
         public void SelfTestPassesEveryCheck()
         {
             Assert.Equal(0, ProtoCSStructTest.TestMain.Run());
+        }
+
+        [Fact]
+        public void CopyFromOneWithoutSubMessagesDropsThem()
+        {
+            var data = new G.DBStatisticsData { Weekly = new G.DBStatWeekly(), Data2 = new G.TwoLevelData(), Item = new G.DBItem() };
+            data.CopyFrom(new G.DBStatisticsData());
+            Assert.Equal(new G.DBStatisticsData(), data);
+            Assert.Empty(data.ToByteArray());
         }
 
         [Fact]

@@ -133,20 +133,12 @@ public sealed class DBStatisticsData : pb::IMessage<DBStatisticsData>
     messageList_.Clear();
     daily_.Clear();
     buffer_ = pb::ByteString.Empty;
-    if (weekly_ != null) {
-      weekly_.Clear();
-    }
+    weekly_ = null;
     lastPlayRoomInfo_.Clear();
     msgId_ = CSMsgID.None;
-    if (emptydata_ != null) {
-      emptydata_.Clear();
-    }
-    if (data2_ != null) {
-      data2_.Clear();
-    }
-    if (item_ != null) {
-      item_.Clear();
-    }
+    emptydata_ = null;
+    data2_ = null;
+    item_ = null;
   }
 
   /// <summary>上次日统计时间</summary>
