@@ -16,7 +16,8 @@ namespace ProtoCSStruct
         public bool Unsafe;
 
         /// <summary>
-        /// int.MaxValue means "not yet computed" and lets the size be calculated lazily, once.
+        /// int.MaxValue means "not yet computed" and lets the size be calculated lazily, once;
+        /// -1 means "being computed".
         /// </summary>
         int SizeOf = int.MaxValue;
 
@@ -25,10 +26,13 @@ namespace ProtoCSStruct
         public Dictionary<string, ProtoMessageField> FieldsMap = new Dictionary<string, ProtoMessageField>();
         public int GetMessageSize()
         {
+            if(SizeOf == -1)
+            {
+                // A message type that contains itself, directly or indirectly, has no fixed size.
+                ExceptionUtils.Throw("parse error, message {0} contains itself", Name);
+            }
             if(SizeOf == int.MaxValue)
             {
-                // A message type that contains itself, directly or indirectly, recurses here
-                // without end, because SizeOf is set only after the calculation finishes.
                 Calc();
             }
             return SizeOf;
@@ -49,6 +53,7 @@ namespace ProtoCSStruct
             // Layout works in 8-byte slots. Int32 and Int64 are padded to their natural alignment,
             // a nested message to 8, while bool, bytes and strings are not padded.
             AlignByte = 8;
+            SizeOf = -1;
             int size = 0;
             int totalSize = 0;
             foreach (var msgFiled in Fields)
