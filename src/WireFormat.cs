@@ -26,7 +26,7 @@ namespace ProtoCSStruct
         public static int GetTagFieldNumber(uint tag)
         {
             // Field 5 with wire type 2 gives tag 42, and 42 >> 3 gives 5.
-            return (int)tag >> TagTypeBits;
+            return (int)(tag >> TagTypeBits);
         }
 
         public static uint MakeTag(int fieldNumber, WireType wireType)
