@@ -16,8 +16,8 @@ namespace ProtoCSStruct
             }
             else
             {
-                int num = srcOffset + count;
-                for (int index = srcOffset; index < num; ++index)
+                int srcEnd = srcOffset + count;
+                for (int index = srcOffset; index < srcEnd; ++index)
                     dst[dstOffset++] = src[index];
             }
         }
@@ -27,13 +27,13 @@ namespace ProtoCSStruct
         /// </summary>
         internal static void Reverse(byte[] bytes)
         {
-            int index1 = 0;
-            for (int index2 = bytes.Length - 1; index1 < index2; ++index1)
+            int first = 0;
+            for (int last = bytes.Length - 1; first < last; ++first)
             {
-                byte num = bytes[index1];
-                bytes[index1] = bytes[index2];
-                bytes[index2] = num;
-                --index2;
+                byte swap = bytes[first];
+                bytes[first] = bytes[last];
+                bytes[last] = swap;
+                --last;
             }
         }
     }
