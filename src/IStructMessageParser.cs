@@ -90,9 +90,9 @@ namespace ProtoCSStruct
             // The array is sized exactly to CalculateSize, so WriteTo must write exactly that many
             // bytes.
             byte[] result = new byte[message.CalculateSize()];
-            var cis = new CodedOutputStream(result);
+            var output = new CodedOutputStream(result);
 
-            message.WriteTo(cis);
+            message.WriteTo(output);
             return result;
         }
     }
