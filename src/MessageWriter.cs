@@ -146,7 +146,7 @@ namespace ProtoCSStruct
             // The tag size is worked out here at generation time and written into the output as a
             // literal. For example, a field number below 16 becomes a one-byte tag, so the output
             // reads "size += 1 + ...".
-            uint tagsize = (uint)WireFormat.ComputeTagSize(
+            int tagsize = WireFormat.ComputeTagSize(
                 WireFormat.MakeTag(field.Number, field.FieldType));
 
             if (field.FieldType == FieldType.String)
@@ -305,27 +305,27 @@ namespace ProtoCSStruct
         {          
             if (field.FieldType == FieldType.Int32)
             {
-                fw.Write("" + field.Name + " = other." + field.Name + ";");
+                fw.Write(field.Name + " = other." + field.Name + ";");
             }
             if (field.FieldType == FieldType.UInt32)
             {
-                fw.Write("" + field.Name + " = other." + field.Name + ";");
+                fw.Write(field.Name + " = other." + field.Name + ";");
             }
             if (field.FieldType == FieldType.Int64)
             {               
-                fw.Write("" + field.Name + " = other." + field.Name + ";");
+                fw.Write(field.Name + " = other." + field.Name + ";");
             }
             if (field.FieldType == FieldType.UInt64)
             {
-                fw.Write("" + field.Name + " = other." + field.Name + ";");
+                fw.Write(field.Name + " = other." + field.Name + ";");
             }
             if (field.FieldType == FieldType.Bool)
             {
-                fw.Write("" + field.Name + " = other." + field.Name + ";");
+                fw.Write(field.Name + " = other." + field.Name + ";");
             }
             if (field.FieldType == FieldType.Enum)
             {
-                fw.Write("" + field.Name + " = other." + field.Name + ";");
+                fw.Write(field.Name + " = other." + field.Name + ";");
             }
             if (field.FieldType == FieldType.String)
             {
@@ -714,7 +714,7 @@ namespace ProtoCSStruct
         public void WriteClassDesc(ProtoMessage message, FileWriter fw)
         {
             fw.Write($"public class {message.Name} : ClassMessage");
-            fw.Write($"{{");
+            fw.Write("{");
             fw.Indent();
             foreach(var field in message.Fields)
             {
@@ -791,15 +791,15 @@ namespace ProtoCSStruct
             {
                 fw.Write("//List<" + field.GetFiledTypeNameInCSharp() + "> Begin");
 
-                fw.Write($"" + writestr);
+                fw.Write(writestr);
 
                 // Repeated scalars are packed: the items are encoded into a pooled MemoryStream,
                 // then written as tag, length, then bytes. The variable name includes the field
                 // number so several lists in one method do not collide.
                 string msVarName = "msField" + field.Number.ToString();
-                fw.Write($"var " + msVarName + " = Helper.GetMemoryStream();");
+                fw.Write("var " + msVarName + " = Helper.GetMemoryStream();");
                 // Pooled streams may hold old data, so the length is reset to 0 before reuse.
-                fw.Write("" + msVarName + ".SetLength(0);");
+                fw.Write(msVarName + ".SetLength(0);");
                 fw.Write("foreach (var item in " + field.Name + ")", "{");
                 fw.Indent();
                 fw.Write(WriteTo_Filed(field, msVarName, "item"));
@@ -808,9 +808,9 @@ namespace ProtoCSStruct
 
                 string lengthvarname = "length" + field.Number.ToString();
                 fw.Write($"uint {lengthvarname} = (uint){msVarName}.Length;");
-                fw.Write($"" + "ProtocolParser.WriteUInt32(output, " + lengthvarname + ");");
+                fw.Write("ProtocolParser.WriteUInt32(output, " + lengthvarname + ");");
 
-                fw.Write("" + msVarName + ".WriteTo(output);");
+                fw.Write(msVarName + ".WriteTo(output);");
                 // The stream goes back to the pool only after its bytes have been copied into
                 // output.
                 fw.Write("Helper.RecycleMemoryStream(ref " + msVarName + ");");
@@ -833,7 +833,7 @@ namespace ProtoCSStruct
                 fw.Write(writestr);
                 fw.Write(WriteTo_Filed(field));
                 fw.Outdent();
-                fw.Write($"}}");
+                fw.Write("}");
                 return;
             }
             else
