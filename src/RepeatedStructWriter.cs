@@ -431,36 +431,36 @@ namespace ProtoCSStruct
           field.FieldType == FieldType.Int64 ||
           field.FieldType == FieldType.UInt64)
       {
-        var c = "";
+        var elementSize = "";
 
         if (field.FieldType == FieldType.Bool)
         {
-          c = "WireFormat.ComputeBoolSize(pbs[i]);";
+          elementSize = "WireFormat.ComputeBoolSize(pbs[i]);";
         }
         if (field.FieldType == FieldType.Bytes)
         {
           // Each Bytes element is one raw byte, so its data size is exactly one per element.
-          c = "1;";
+          elementSize = "1;";
         }
         if (field.FieldType == FieldType.Enum)
         {
-          c = "WireFormat.ComputeEnumSize((int)pbs[i]);";
+          elementSize = "WireFormat.ComputeEnumSize((int)pbs[i]);";
         }
         if (field.FieldType == FieldType.Int32)
         {
-          c = "WireFormat.ComputeInt32Size(pbs[i]);";
+          elementSize = "WireFormat.ComputeInt32Size(pbs[i]);";
         }
         if (field.FieldType == FieldType.UInt32)
         {
-          c = "WireFormat.ComputeUInt32Size(pbs[i]);";
+          elementSize = "WireFormat.ComputeUInt32Size(pbs[i]);";
         }
         if (field.FieldType == FieldType.Int64)
         {
-          c = "WireFormat.ComputeInt64Size(pbs[i]);";
+          elementSize = "WireFormat.ComputeInt64Size(pbs[i]);";
         }
         if (field.FieldType == FieldType.UInt64)
         {
-          c = "WireFormat.ComputeUInt64Size(pbs[i]);";
+          elementSize = "WireFormat.ComputeUInt64Size(pbs[i]);";
         }
 
         fw.Write(vars, new[]
@@ -496,7 +496,7 @@ namespace ProtoCSStruct
             "    $TypeName$* pbs = ($TypeName$*)pb;",
             "    for(int i = 0; i < Count; i++)",
             "    {",
-            "      datasize += " + c,
+            "      datasize += " + elementSize,
             "    }",
             "  }",
             "  return datasize;",      
@@ -556,35 +556,35 @@ namespace ProtoCSStruct
           field.FieldType == FieldType.Int64 ||
           field.FieldType == FieldType.UInt64)
       {
-        var c = "";
+        var writeElement = "";
 
         if (field.FieldType == FieldType.Bool)
         {
-          c = "output.WriteBool(pbs[i]);";
+          writeElement = "output.WriteBool(pbs[i]);";
         }
         if (field.FieldType == FieldType.Bytes)
         {
-          c = "output.WriteRawByte(pbs[i]);";
+          writeElement = "output.WriteRawByte(pbs[i]);";
         }
         if (field.FieldType == FieldType.Enum)
         {
-          c = "output.WriteEnum((int)pbs[i]);";
+          writeElement = "output.WriteEnum((int)pbs[i]);";
         }
         if (field.FieldType == FieldType.Int32)
         {
-          c = "output.WriteInt32(pbs[i]);";
+          writeElement = "output.WriteInt32(pbs[i]);";
         }
         if (field.FieldType == FieldType.UInt32)
         {
-          c = "output.WriteUInt32(pbs[i]);";
+          writeElement = "output.WriteUInt32(pbs[i]);";
         }
         if (field.FieldType == FieldType.Int64)
         {
-          c = "output.WriteInt64(pbs[i]);";
+          writeElement = "output.WriteInt64(pbs[i]);";
         }
         if (field.FieldType == FieldType.UInt64)
         {
-          c = "output.WriteUInt64(pbs[i]);";
+          writeElement = "output.WriteUInt64(pbs[i]);";
         }
 
         // Data size is computed again here rather than cached, so WriteTo stays correct even if
@@ -599,7 +599,7 @@ namespace ProtoCSStruct
           "  $TypeName$* pbs = ($TypeName$*)pb;",
           "  for(int i = 0; i < Count; i++)",
           "  {",
-          "      " + c,
+          "      " + writeElement,
           "  }",
           "}",
         });
@@ -670,35 +670,35 @@ namespace ProtoCSStruct
           field.FieldType == FieldType.Int64 ||
           field.FieldType == FieldType.UInt64)
       {
-        var c = "";
+        var readElement = "";
 
         if (field.FieldType == FieldType.Bool)
         {
-          c = "var value = input.ReadBool();";
+          readElement = "var value = input.ReadBool();";
         }
         if (field.FieldType == FieldType.Bytes)
         {
-          c = "var value = input.ReadRawByte();";
+          readElement = "var value = input.ReadRawByte();";
         }
         if (field.FieldType == FieldType.Enum)
         {
-          c = "var value = ($TypeName$)input.ReadEnum();";
+          readElement = "var value = ($TypeName$)input.ReadEnum();";
         }
         if (field.FieldType == FieldType.Int32)
         {
-          c = "var value = input.ReadInt32();";
+          readElement = "var value = input.ReadInt32();";
         }
         if (field.FieldType == FieldType.UInt32)
         {
-          c = "var value = input.ReadUInt32();";
+          readElement = "var value = input.ReadUInt32();";
         }
         if (field.FieldType == FieldType.Int64)
         {
-          c = "var value = input.ReadInt64();";
+          readElement = "var value = input.ReadInt64();";
         }
         if (field.FieldType == FieldType.UInt64)
         {
-          c = "var value = input.ReadUInt64();";
+          readElement = "var value = input.ReadUInt64();";
         }
 
         // Expects packed input only; a length of 0 adds nothing, and an unpacked scalar encoding
@@ -714,7 +714,7 @@ namespace ProtoCSStruct
           "    $TypeName$* pbs = ($TypeName$*)pb;",
           "    while(!input.ReachedLimit)",
           "    {",
-          "      " + c,
+          "      " + readElement,
           "      if( Count < MaxCount)",
           "      {",
           "        pbs[Count++] = value;",
