@@ -46,8 +46,8 @@ namespace ProtoCSStruct
 
                 // The writer reads every descriptor in ProtoDescriptorAll, so it must run once
                 // after the loop.
-                CSharpStructWriter fw = new CSharpStructWriter();
-                fw.WriteCSStructFile();
+                CSharpStructWriter structWriter = new CSharpStructWriter();
+                structWriter.WriteCSStructFile();
             }
             catch (ProtoParseException parseException)
             {
